@@ -1,0 +1,21 @@
+using UnityEngine;
+using AlreNor.Services.ExternalServices.Analytics;
+
+public class MenuViewer : MonoBehaviour
+{
+    public string MenuName;
+
+    private void OnEnable()
+    {
+        if (string.IsNullOrEmpty(MenuName)) { return; }
+
+        GameEvents.OpenMenu(MenuName);
+    }
+
+    private void OnApplicationQuit()
+    {
+        if (string.IsNullOrEmpty(MenuName)) { return; }
+
+        GameEvents.CloseMenu(MenuName);
+    }
+}
