@@ -5,7 +5,6 @@ using AlreNor.Services.DevTools;
 using AlreNor.Services.ExternalServices.IAP;
 using AlreNor.Libs.JSON;
 using RSG;
-using AlreNor.Services.DevTools.Sequence;
 using UnityEngine.Purchasing.Security;
 using AlreNor.Services.ExternalServices.Analytics;
 using UnityEngine.Purchasing;

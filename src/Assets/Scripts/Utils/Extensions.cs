@@ -217,7 +217,7 @@ public static class Extensions
         float timer = 0f;
         while( timer < duration ) {
             float progress = timer / duration;
-            progress = AlreNor.Services.GameTools.Easings.Interpolate( progress, easing );
+            progress = AlreNor.Services.GameTools.Easings.Easing.Interpolate( progress, easing );
             start = (int) ( initialValue + ( progress * diff ) );
             stepAction( start );
             yield return null;
@@ -239,7 +239,7 @@ public static class Extensions
         float timer = 0f;
         while( timer < duration ) {
             float progress = timer / duration;
-            progress = AlreNor.Services.GameTools.Easings.Interpolate( progress, easing );
+            progress = AlreNor.Services.GameTools.Easings.Easing.Interpolate( progress, easing );
             start = initialValue + ( progress * diff );
             stepAction( start );
             yield return null;
