@@ -62,13 +62,14 @@ namespace AlreNor.Services.DevTools
 			}
 		}
 	}
+}
 
-	public static class Log
-	{
-		public static void Debug(object message) { UnityEngine.Debug.Log(message); }
-		public static void Warning(object message) { UnityEngine.Debug.LogWarning(message); }
-		public static void Error(object message) { UnityEngine.Debug.LogError(message); }
-	}
+/// <summary>The framework's log, seen from every file (some use it without importing AlreNor.Services.DevTools).</summary>
+public static class Log
+{
+	public static void Debug(object message) { UnityEngine.Debug.Log(message); }
+	public static void Warning(object message) { UnityEngine.Debug.LogWarning(message); }
+	public static void Error(object message) { UnityEngine.Debug.LogError(message); }
 }
 
 namespace AlreNor.Services.DevTools.Cache

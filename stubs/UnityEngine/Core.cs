@@ -86,6 +86,8 @@ namespace UnityEngine
 
 	public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
 
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
 	public static class Application
 	{
 		public static bool isPlaying { get { return true; } }
@@ -99,6 +101,11 @@ namespace UnityEngine
 				var path = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
 				return string.IsNullOrEmpty(path) ? Path.Combine(Directory.GetCurrentDirectory(), "save") : path;
 			}
+		}
+
+		public static NetworkReachability internetReachability
+		{
+			get { return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
 		}
 
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
@@ -182,7 +189,13 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object
 		{
 			Object asset;
-			if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)))
+			if (typeof(T) == typeof(TextAsset))
+			{
+				var files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path)), Path.GetFileName(path) + ".*");
+				if (files.Length == 0) return null;
+				asset = new TextAsset { text = File.ReadAllText(files[0]) };
+			}
+			else if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)))
 			{
 				var file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
 				if (!File.Exists(file)) return null;
@@ -196,6 +209,11 @@ namespace UnityEngine
 		public static void UnloadAsset(Object asset) { }
 
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+	}
+
+	public class TextAsset : Object
+	{
+		public string text;
 	}
 
 	public static class Physics2D

@@ -6,7 +6,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-	public class Graphic : Behaviour
+	public class Graphic : MonoBehaviour
 	{
 		public Color color = Color.white;
 		public Material material;
@@ -25,7 +25,7 @@ namespace UnityEngine.UI
 		public string text = string.Empty;
 	}
 
-	public class Button : Behaviour
+	public class Button : MonoBehaviour
 	{
 		public class ButtonClickedEvent : UnityEvent { }
 

@@ -149,6 +149,7 @@ public class ShopManager : SerializedMonoBehaviour
             Transform holder = playerCellHolder[type];
             var cell = Instantiate(playerCellPrefab, Vector3.zero, Quaternion.identity, holder);
             cell.transform.SetSiblingIndex(999);
+            cell.name = s.product.ProductId;
             cell.skin = s;
             s.cell = cell;
             cell.UpdateUI();

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Text))]
+public class LevelNumberTextInit : MonoBehaviour
+{
+    public string prefix = "LEVEL ";
+
+    public void OnEnable()
+    {
+        if (GameManager.Instance == null) { return; }
+        int level = GameManager.Instance.modeManager.unlockModes[LevelsManager.GameMode.Normal].GetCurrentLevel();
+        GetComponent<Text>().text = prefix + level;
+    }
+}
