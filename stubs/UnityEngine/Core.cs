@@ -152,7 +152,7 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		/// <summary>Unity's serializer: public and [SerializeField] fields, objects made without their constructors.</summary>
+		/// <summary>Unity's serializer: public and [SerializeField] fields; an object without a parameterless constructor is made without calling one.</summary>
 		internal class UnitySerializer : DefaultContractResolver
 		{
 			protected override List<MemberInfo> GetSerializableMembers(Type type)
@@ -175,7 +175,7 @@ namespace UnityEngine
 			protected override JsonObjectContract CreateObjectContract(Type objectType)
 			{
 				var c = base.CreateObjectContract(objectType);
-				if (!objectType.IsValueType)
+				if (!objectType.IsValueType && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
 				{
 					c.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
 					c.DefaultCreatorNonPublic = false;
@@ -186,9 +186,13 @@ namespace UnityEngine
 
 		public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { ContractResolver = new UnitySerializer(), Formatting = Formatting.Indented };
 
+		internal static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+		/// <summary>As Unity does, the same asset for each load of a path.</summary>
 		public static T Load<T>(string path) where T : Object
 		{
 			Object asset;
+			if (loaded.TryGetValue(typeof(T).Name + path, out asset)) return (T)asset;
 			if (typeof(T) == typeof(TextAsset))
 			{
 				var files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path)), Path.GetFileName(path) + ".*");
@@ -203,6 +207,7 @@ namespace UnityEngine
 			}
 			else asset = (Object)Activator.CreateInstance(typeof(T), true);
 			asset.name = Path.GetFileName(path);
+			loaded[typeof(T).Name + path] = asset;
 			return (T)asset;
 		}
 

@@ -47,6 +47,7 @@ namespace UnityEngine
 			coroutines.Clear();
 			pendingScene = null;
 			quitRequested = false;
+			Resources.loaded.Clear();
 			Time.Reset();
 			Input.Reset();
 		}

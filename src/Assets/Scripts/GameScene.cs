@@ -304,7 +304,7 @@ public static class GameScene
         BuildShop(game);
 
         ui.LoadingInAppCanvas = MakeCanvas("Loading", false);
-        Label("LoadingText", ui.LoadingInAppCanvas.transform, "LOADING").gameObject.AddComponent<TextLoadingAnimation>();
+        TmpLabel("LoadingText", ui.LoadingInAppCanvas.transform, "LOADING").gameObject.AddComponent<TextLoadingAnimation>();
 
         ads.AdsTimePopup = MakeCanvas("AdsTime", false);
         Label("AdsTimeText", ads.AdsTimePopup.transform, "AN AD IS COMING");

@@ -41,7 +41,7 @@ public class LevelsManager : MonoBehaviour
         {
             var spawnPoint = spawnPoints[RaceGhostsManager.Instance.Init(index)];
             playerController.Spawn(spawnPoint.position, false);
-            var countText = spawnPoint.FindChildWithName("UI").FindChildWithName("Count").GetComponent<Text>();
+            var countText = spawnPoint.FindChildWithName("Countdown").FindChildWithName("Count").GetComponent<Text>();
             RaceGhostsManager.Instance.SetupStartingUI(spawnPoint.position, countText);
             RaceGhostsManager.Instance.StartRace(playerController.StartMoving);
         }
@@ -76,10 +76,10 @@ public class LevelsManager : MonoBehaviour
     {
         foreach (var spawnPoint in GetSpawnPoints())
         {
-            var ui = spawnPoint.FindChildWithName("UI");
-            if (ui != null)
+            var countdown = spawnPoint.FindChildWithName("Countdown");
+            if (countdown != null)
             {
-                ui.gameObject.SetActive(false);
+                countdown.gameObject.SetActive(false);
             }
         }
     }
