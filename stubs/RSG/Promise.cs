@@ -2,7 +2,6 @@
 // chaining through returned promises; a rejection passes through Then and Catch to the next handler.
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace RSG
 {
@@ -95,11 +94,7 @@ namespace RSG
 		internal static void Run(Action handler, Action<Exception> onThrow)
 		{
 			try { handler(); }
-			catch (Exception e)
-			{
-				Debug.LogException(e);
-				onThrow(e);
-			}
+			catch (Exception e) { onThrow(e); }
 		}
 
 		public IPromise Then(Action<T> onResolved)

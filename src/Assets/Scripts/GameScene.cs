@@ -250,17 +250,19 @@ public static class GameScene
 
         var challenge = Tap("Challenge", menu.transform, () => ui.StartGame(LevelsManager.GameMode.Challenge)).gameObject;
         ui.ChallengeModeUnlockAnimator = challenge.AddComponent<Animator>();
-        ui.ChallengeModeLocked = Node("ChallengeLocked", challenge.transform);
+        ui.ChallengeModeLocked = Node("ChallengeLocked", challenge.transform, false);
         ui.ChallengeLockedLevelText = Label("ChallengeLockedLevel", ui.ChallengeModeLocked.transform);
         ui.ChallengeModeNewImg = Label("ChallengeNew", challenge.transform, "NEW").gameObject;
+        ui.ChallengeModeNewImg.SetActive(false);
         ui.ChallengeModeFinished = Node("ChallengeFinished", challenge.transform, false);
         ui.ChallengeFinishedLevelText = Label("ChallengeFinishedLevel", ui.ChallengeModeFinished.transform);
 
         var raceButton = Tap("Race", menu.transform, () => ui.StartGame(LevelsManager.GameMode.Race)).gameObject;
         ui.RaceModeUnlockAnimator = raceButton.AddComponent<Animator>();
-        ui.RaceModeLocked = Node("RaceLocked", raceButton.transform);
+        ui.RaceModeLocked = Node("RaceLocked", raceButton.transform, false);
         ui.RaceLockedLevelText = Label("RaceLockedLevel", ui.RaceModeLocked.transform);
         ui.RaceModeNewImg = Label("RaceNew", raceButton.transform, "NEW").gameObject;
+        ui.RaceModeNewImg.SetActive(false);
 
         var shopButton = Tap("Shop", menu.transform, ui.GoToShop);
         shop.nbUnlockedText = TmpLabel("ShopSkins", shopButton.transform);
@@ -285,6 +287,7 @@ public static class GameScene
 
         var inGame = MakeCanvas("InGame");
         ui.inGameCanvas = inGame;
+        Label("InGameLevel", inGame.transform).gameObject.AddComponent<LevelNumberTextInit>();
         ui.progressBar = Node("ProgressBar", inGame.transform).AddComponent<Image>();
         ui.progressBar.fillAmount = 0f;
         ui.leftArrowImg = Node("LeftArrow", inGame.transform).AddComponent<Image>();

@@ -9,7 +9,7 @@ public class LevelNumberTextInit : MonoBehaviour
     public void OnEnable()
     {
         if (GameManager.Instance == null) { return; }
-        int level = GameManager.Instance.modeManager.unlockModes[LevelsManager.GameMode.Normal].GetCurrentLevel();
+        int level = GameManager.Instance.modeManager.GetCurrentMode().GetCurrentLevel();
         GetComponent<Text>().text = prefix + level;
     }
 }

@@ -203,6 +203,10 @@ public class PlayerController : MonoBehaviour
         animationController.SetState(PlayerState.Finished, true);
         ghostController.StopRecording();
         RaceGhostsManager.Instance.PlayerFinished();
+        if (GameManager.Instance.levelManager.gameMode == LevelsManager.GameMode.Race)
+        {
+            RaceGhostsManager.Instance.IncrementRewardedMultiplier();
+        }
         GameManager.Instance.uiManager.ShowEndGame();
         GameManager.Instance.adsManager.ShowRatePopup();
     }

@@ -1,0 +1,60 @@
+using AlreNor.Services.DevTools.Cache;
+using UnityEngine;
+using Xunit;
+
+public class NormalLevelTests
+{
+    [Fact]
+    public void LevelOnePlayedToItsEndScreenIsKeptForTheNextStart()
+    {
+        var run = new GameRun();
+
+        run.Play("Play");
+
+        Assert.Contains("EndText: Level 1 / 5", run.Do("show"));
+        Assert.Contains("[MainMenu]", run.Do("key Escape", "show"));
+        run.Restart();
+        Assert.Contains("Level: LEVEL 2", run.Do("show"));
+    }
+
+    [Fact]
+    public void AFallIsADeathThatRespawnsAndShowsTheSkipButtonAfterEnoughDeaths()
+    {
+        var run = new GameRun();
+        run.Do("tap Play");
+        var player = PlayerController.player;
+
+        while (player.deathCount == 0) run.Do("wait 0.02");
+
+        Assert.Equal((Vector3)player.startingPos, player.transform.position);
+        Assert.DoesNotContain("Skip animator: Show on", run.Do("show"));
+        while (player.deathCount < player.nbOfDeathBeforeSkip) run.Do("wait 0.5");
+        Assert.Contains("Skip animator: Show on", run.Do("wait 0.1", "show"));
+    }
+
+    [Fact]
+    public void EscapePausesAndResumesALevel()
+    {
+        var run = new GameRun();
+        run.Do("tap Play", "wait 0.3", "key Escape");
+        var position = PlayerController.player.transform.position;
+
+        Assert.Contains("Paused: PAUSED", run.Do("wait 1", "show"));
+        Assert.Equal(position, PlayerController.player.transform.position);
+        run.Do("key Escape", "wait 0.1");
+        Assert.NotEqual(position, PlayerController.player.transform.position);
+    }
+
+    [Fact]
+    public void ALevelSavedWithoutItsCheckValueIsPutBackToTheCheckedOne()
+    {
+        new GameRun();
+        var normal = GameRun.Mode(LevelsManager.GameMode.Normal);
+        normal.SetCurrentLevel(4);
+
+        DataCache.CacheValue("NormalCurrentLevel", 40);
+
+        Assert.Equal(4, normal.GetCurrentLevel(true));
+        Assert.Equal(4, DataCache.GetValue("NormalCurrentLevel", 0).AsInt);
+    }
+}
