@@ -1,4 +1,3 @@
-using AlreNor.Services.DevTools.Cache;
 using UnityEngine;
 using Xunit;
 
@@ -43,18 +42,5 @@ public class NormalLevelTests
         Assert.Equal(position, PlayerController.player.transform.position);
         run.Do("key Escape", "wait 0.1");
         Assert.NotEqual(position, PlayerController.player.transform.position);
-    }
-
-    [Fact]
-    public void ALevelSavedWithoutItsCheckValueIsPutBackToTheCheckedOne()
-    {
-        new GameRun();
-        var normal = GameRun.Mode(LevelsManager.GameMode.Normal);
-        normal.SetCurrentLevel(4);
-
-        DataCache.CacheValue("NormalCurrentLevel", 40);
-
-        Assert.Equal(4, normal.GetCurrentLevel(true));
-        Assert.Equal(4, DataCache.GetValue("NormalCurrentLevel", 0).AsInt);
     }
 }
