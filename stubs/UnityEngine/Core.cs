@@ -125,10 +125,12 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static void Log(object message) { Console.WriteLine("[Log] " + message); }
-		public static void LogWarning(object message) { Console.WriteLine("[Warning] " + message); }
-		public static void LogError(object message) { Console.WriteLine("[Error] " + message); }
-		public static void LogException(Exception e) { Console.WriteLine("[Exception] " + e); }
+		public static void Log(object message) { Write("Log", message); }
+		public static void LogWarning(object message) { Write("Warning", message); }
+		public static void LogError(object message) { Write("Error", message); }
+		public static void LogException(Exception e) { Write("Exception", e.GetType().Name + ": " + e.Message + " " + (e.StackTrace ?? "").Split('\n')[0].Trim()); }
+
+		static void Write(string level, object message) { Console.WriteLine("[" + level + "] " + (message + "").Replace("\n", "\\n")); }
 	}
 
 	public class YieldInstruction { }

@@ -51,6 +51,7 @@ public class LevelsManager : MonoBehaviour
         }
 
         cameraBoundariesSetter.SetCameraBoundaries();
+        GameManager.Instance.uiManager.HideSkipButton();
         GameManager.Instance.uiManager.ResetProgressBar(true);
         GameManager.Instance.uiManager.updateProgressBar = true;
     }

@@ -73,6 +73,7 @@ public class PlayerController : MonoBehaviour
             _rb.isKinematic = true;
             _rb.velocity = Vector2.zero;
         }
+        ghostController.SetGhostAlpha();
         ghostController.Spawn();
     }
 
@@ -189,6 +190,7 @@ public class PlayerController : MonoBehaviour
     void Die()
     {
         deathCount++;
+        Debug.Log("Fell off: death " + deathCount + ", back to the spawn point");
         Respawn();
         GameManager.Instance.uiManager.RestoreSkipButton();
     }
