@@ -74,7 +74,7 @@ public static class Log
 
 namespace AlreNor.Services.DevTools.Cache
 {
-	public enum TIME_UNIT { Milliseconds, Seconds, Minutes, Hours, Days }
+	public enum TIME_UNIT { Milliseconds }
 
 	/// <summary>Key / value store, saved as JSON in persistentDataPath/DataCache.json.</summary>
 	public static class DataCache

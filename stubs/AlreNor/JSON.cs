@@ -25,8 +25,6 @@ namespace AlreNor.Libs.JSON
 
 		public string AsString { get { return token.Type == JTokenType.Null ? null : token.Type == JTokenType.String ? (string)token : token.ToString(); } }
 
-		public static JSONNode Parse(string json) { return new JSONNode(JToken.Parse(json)); }
-
 		public override string ToString() { return token.ToString(); }
 
 		public static implicit operator JSONNode(int i) { return new JSONNode(new JValue(i)); }

@@ -14,11 +14,6 @@ namespace RSG
 
 	public interface IPromise
 	{
-		PromiseState CurState { get; }
-		void Done(Action onResolved, Action<Exception> onRejected);
-		IPromise Then(Action onResolved);
-		IPromise Then(Func<IPromise> onResolved);
-		IPromise<U> Then<U>(Func<IPromise<U>> onResolved);
 		IPromise Catch(Action<Exception> onRejected);
 	}
 
@@ -27,7 +22,6 @@ namespace RSG
 		PromiseState CurState { get; }
 		void Done(Action<T> onResolved, Action<Exception> onRejected);
 		IPromise Then(Action<T> onResolved);
-		IPromise Then(Func<T, IPromise> onResolved);
 		IPromise<U> Then<U>(Func<T, IPromise<U>> onResolved);
 		IPromise<U> Then<U>(Func<T, U> transform);
 		IPromise<T> Catch(Action<Exception> onRejected);
@@ -104,13 +98,6 @@ namespace RSG
 			return result;
 		}
 
-		public IPromise Then(Func<T, IPromise> onResolved)
-		{
-			var result = new Promise();
-			Done(v => Run(() => onResolved(v).Done(result.Resolve, result.Reject), result.Reject), result.Reject);
-			return result;
-		}
-
 		public IPromise<U> Then<U>(Func<T, IPromise<U>> onResolved)
 		{
 			var result = new Promise<U>();
@@ -135,31 +122,14 @@ namespace RSG
 	{
 		readonly Promise<object> inner = new Promise<object>();
 
-		public PromiseState CurState { get { return inner.CurState; } }
-
-		public static IPromise Resolved()
-		{
-			var p = new Promise();
-			p.Resolve();
-			return p;
-		}
-
 		public void Resolve() { inner.Resolve(null); }
 
 		public void Reject(Exception e) { inner.Reject(e); }
 
-		public void Done(Action onResolved, Action<Exception> onRejected) { inner.Done(v => onResolved(), onRejected); }
-
-		public IPromise Then(Action onResolved) { return inner.Then((Action<object>)(v => onResolved())); }
-
-		public IPromise Then(Func<IPromise> onResolved) { return inner.Then((Func<object, IPromise>)(v => onResolved())); }
-
-		public IPromise<U> Then<U>(Func<IPromise<U>> onResolved) { return inner.Then((Func<object, IPromise<U>>)(v => onResolved())); }
-
 		public IPromise Catch(Action<Exception> onRejected)
 		{
 			var result = new Promise();
-			Done(result.Resolve, e => Promise<object>.Run(() => { onRejected(e); result.Reject(e); }, result.Reject));
+			inner.Done(v => result.Resolve(), e => Promise<object>.Run(() => { onRejected(e); result.Reject(e); }, result.Reject));
 			return result;
 		}
 	}

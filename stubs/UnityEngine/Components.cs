@@ -25,7 +25,6 @@ namespace UnityEngine
 
 		public void SetTrigger(string name) { lastTrigger = name; }
 		public void SetInteger(string name, int value) { integers[name] = value; }
-		public int GetInteger(string name) { int v; integers.TryGetValue(name, out v); return v; }
 		public void SetBool(string name, bool value) { bools[name] = value; }
 		public bool GetBool(string name) { bool v; bools.TryGetValue(name, out v); return v; }
 	}
@@ -43,7 +42,6 @@ namespace UnityEngine
 		public SpriteDrawMode drawMode;
 		public SpriteTileMode tileMode;
 		public Material material = new Material();
-		public Color color = Color.white;
 	}
 
 	/// <summary>Velocity, gravity and the position moved by the velocity each frame: nothing more.</summary>

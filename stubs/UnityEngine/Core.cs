@@ -37,20 +37,18 @@ namespace UnityEngine
 		}
 	}
 
-	public enum KeyCode { None = 0, Escape = 27, Space = 32, Return = 13 }
+	public enum KeyCode { None = 0, Escape = 27 }
 
 	public static class Input
 	{
 		static bool mouse, mouseDown, mouseUp;
-		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
 
 		public static Vector3 mousePosition { get; set; }
 
 		public static bool GetMouseButton(int button) { return button == 0 && mouse; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
-		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
 
 		/// <summary>Not a Unity API: the player's touch down / up.</summary>
@@ -66,13 +64,12 @@ namespace UnityEngine
 		public static void SetKey(KeyCode key, bool down)
 		{
 			if (down ? !keys.Add(key) : !keys.Remove(key)) return;
-			(down ? keysDown : keysUp).Add(key);
+			if (!down) keysUp.Add(key);
 		}
 
 		internal static void EndFrame()
 		{
 			mouseDown = mouseUp = false;
-			keysDown.Clear();
 			keysUp.Clear();
 		}
 

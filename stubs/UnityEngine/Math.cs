@@ -25,8 +25,6 @@ namespace UnityEngine
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-
-		public override string ToString() { return "(" + x.ToString("0.00") + ", " + y.ToString("0.00") + ")"; }
 	}
 
 	public struct Vector3
@@ -46,18 +44,13 @@ namespace UnityEngine
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator *(float d, Vector3 a) { return a * d; }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-
-		public override string ToString() { return "(" + x.ToString("0.00") + ", " + y.ToString("0.00") + ", " + z.ToString("0.00") + ")"; }
 	}
 
-	public struct Vector4
-	{
-		public float x, y, z, w;
-	}
+	public struct Vector4 { }
 
 	public struct Quaternion
 	{
-		public float x, y, z, w;
+		public float w;
 
 		public static Quaternion identity { get { return new Quaternion { w = 1 }; } }
 	}
@@ -70,25 +63,17 @@ namespace UnityEngine
 
 		public static Color white { get { return new Color(1, 1, 1); } }
 		public static Color magenta { get { return new Color(1, 0, 1); } }
-
-		public override string ToString() { return "RGBA(" + r.ToString("0.00") + ", " + g.ToString("0.00") + ", " + b.ToString("0.00") + ", " + a.ToString("0.00") + ")"; }
 	}
 
 	public static class Mathf
 	{
-		public const float PI = (float)Math.PI;
-
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-		public static float Abs(float f) { return Math.Abs(f); }
 		public static int Max(int a, int b) { return Math.Max(a, b); }
 		public static float Max(float a, float b) { return Math.Max(a, b); }
 		public static int Min(int a, int b) { return Math.Min(a, b); }
 		public static float Min(float a, float b) { return Math.Min(a, b); }
 		public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
 		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
-		public static float Sin(float f) { return (float)Math.Sin(f); }
-		public static float Cos(float f) { return (float)Math.Cos(f); }
-		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
 		public static int RoundToInt(float f) { return (int)Math.Round(f); }
 	}
 
@@ -99,7 +84,5 @@ namespace UnityEngine
 		public static void InitState(int seed) { random = new System.Random(seed); }
 
 		public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
-
-		public static float Range(float min, float max) { return min + (float)random.NextDouble() * (max - min); }
 	}
 }

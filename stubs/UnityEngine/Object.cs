@@ -32,12 +32,7 @@ namespace UnityEngine
 
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
-		public static T Instantiate<T>(T original) where T : Object
-		{
-			return Instantiate(original, null);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
 		{
 			var source = original is Component ? ((Component)(Object)original).gameObject : original as GameObject;
 			var map = new Dictionary<Object, Object>();
@@ -45,17 +40,10 @@ namespace UnityEngine
 			clone.name = source.name + "(Clone)";
 			if (parent != null) clone.transform.SetParent(parent, false);
 			Host.Remap(map);
+			clone.transform.position = position;
+			clone.transform.rotation = rotation;
 			Host.Activate(clone, true);
 			return (T)map[original];
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			var clone = Instantiate(original, parent);
-			var go = clone is Component ? ((Component)(Object)clone).gameObject : clone as GameObject;
-			go.transform.position = position;
-			go.transform.rotation = rotation;
-			return clone;
 		}
 
 		public static void Destroy(Object o)
@@ -106,13 +94,12 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 
-		public GameObject(string name, params Type[] types)
+		public GameObject(string name)
 		{
 			this.name = name;
 			transform = new Transform { gameObject = this };
 			components.Add(transform);
 			Host.objects.Add(this);
-			foreach (var t in types) AddComponent(t);
 		}
 
 		public bool activeSelf { get { return active; } }
@@ -144,20 +131,6 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c) && c != null); }
 
-		public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-
-		public T GetComponentInChildren<T>()
-		{
-			var own = GetComponent<T>();
-			if (own != null) return own;
-			foreach (Transform child in transform)
-			{
-				var found = child.gameObject.GetComponentInChildren<T>();
-				if (found != null) return found;
-			}
-			return default(T);
-		}
-
 		public static GameObject Find(string name)
 		{
 			return Host.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
@@ -175,8 +148,6 @@ namespace UnityEngine
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 
 		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-
-		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
 	}
 
 	public class Behaviour : Component
@@ -207,11 +178,6 @@ namespace UnityEngine
 			Host.coroutines.Add(co);
 			Host.Step(co);
 			return co;
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (var co in Host.coroutines.Where(c => c.owner == (object)this)) co.done = true;
 		}
 	}
 

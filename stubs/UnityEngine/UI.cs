@@ -66,8 +66,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-
 		public void Invoke()
 		{
 			foreach (UnityAction call in listeners.ToList()) call();
@@ -82,8 +80,6 @@ namespace UnityEngine.Events
 		internal override List<Delegate> Listeners { get { return listeners; } }
 
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 
 		public void Invoke(T0 arg0)
 		{

@@ -124,20 +124,17 @@ namespace VoxelBusters.NativePlugins
 				return;
 			}
 			long best;
-			var mine = GameServicesStore.scores.TryGetValue(GlobalIdentifier, out best) ? new Score(GlobalIdentifier, best) : null;
+			var mine = GameServicesStore.scores.TryGetValue(GlobalIdentifier, out best) ? new Score(best) : null;
 			onCompletion(mine == null || MaxResults < 1 ? new Score[0] : new[] { mine }, mine, null);
 		}
 	}
 
 	public class Score
 	{
-		public string LeaderboardGlobalID { get; private set; }
-
 		public long Value { get; private set; }
 
-		internal Score(string id, long value)
+		internal Score(long value)
 		{
-			LeaderboardGlobalID = id;
 			Value = value;
 		}
 	}
@@ -147,8 +144,6 @@ namespace VoxelBusters.NativePlugins
 		public string GlobalIdentifier { get; private set; }
 
 		public double PercentageCompleted { get; private set; }
-
-		public bool IsCompleted { get { return PercentageCompleted >= 100; } }
 
 		internal Achievement(string id, double percent)
 		{

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
@@ -61,8 +60,8 @@ namespace AlreNor.Services.ExternalServices.IAP
 		{
 			var m = Instance;
 			if (m.init != null && m.init.CurState == PromiseState.Resolved) return m.init;
-			var file = Path.Combine(Application.streamingAssetsPath, "Store.json");
-			var store = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
+			var store = new JObject();
+			StreamingAssets.GetObject("Store.json").Done(o => { store = (JObject)o.token; }, e => { });
 			var builder = new ConfigurationBuilder();
 			foreach (var item in list.Where(i => store[i.id] is JObject))
 			{

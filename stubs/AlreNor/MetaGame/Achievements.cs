@@ -56,10 +56,7 @@ namespace AlreNor.Services.MetaGame.Achievements
 
 namespace AlreNor.Services.MetaGame.Achievements.Model
 {
-	public class AchievementsCatalogue
-	{
-		internal Dictionary<string, Achievement> Achievements { get { return CloudStore.achievements; } }
-	}
+	public class AchievementsCatalogue { }
 
 	/// <summary>One instance per achievement: its user value is live.</summary>
 	public class Achievement

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using AlreNor.Services.MetaGame.Achievements.Model;
 using AlreNor.Services.MetaGame.Shop;
+using AlreNor.Tools.Unity;
 using Newtonsoft.Json.Linq;
 using RSG;
 using UnityEngine;
@@ -54,7 +55,8 @@ namespace AlreNor.Services.GamingCloud
 		{
 			if (data == null)
 			{
-				var json = JObject.Parse(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "GamingCloud.json")));
+				JObject json = null;
+				StreamingAssets.GetObject("GamingCloud.json").Done(o => { json = (JObject)o.token; }, e => { throw e; });
 				foreach (var c in ((JObject)json["categories"]).Properties())
 				{
 					var category = new ShopCategory(c.Name);
