@@ -6,7 +6,7 @@ public class ChallengeTests
     public void FinishingTheUnlockLevelOpensChallengeWhoseLevelsCountApart()
     {
         var run = new GameRun();
-        Assert.Contains("ChallengeLockedLevel: LEVEL 3", run.Do("show"));
+        Assert.Contains("ChallengeLockedLevel: LEVEL 3", run.Do("tap Challenge", "show"));
         GameRun.Mode(LevelsManager.GameMode.Normal).SetCurrentLevel(3);
 
         run.Play("Play");

@@ -17,7 +17,7 @@ public class NormalLevelTests
     }
 
     [Fact]
-    public void AFallIsADeathThatRespawnsAndShowsTheSkipButtonAfterEnoughDeaths()
+    public void AFallIsADeathThatRespawnsAndShowsTheSkipButtonThatEndsTheLevelAfterEnoughDeaths()
     {
         var run = new GameRun();
         run.Do("tap Play");
@@ -29,6 +29,7 @@ public class NormalLevelTests
         Assert.DoesNotContain("Skip animator: Show on", run.Do("show"));
         while (player.deathCount < player.nbOfDeathBeforeSkip) run.Do("wait 0.5");
         Assert.Contains("Skip animator: Show on", run.Do("wait 0.1", "show"));
+        Assert.Contains("EndText: Level 1 / 5", run.Do("tap Skip", "show"));
     }
 
     [Fact]

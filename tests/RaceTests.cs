@@ -22,7 +22,9 @@ public class RaceTests
     public void TheGhostsRaceToThePodiumAndTheMedalsAreKeptAndDoubledByAnAd()
     {
         var run = new GameRun();
+        Assert.Contains("RaceLockedLevel: LEVEL 5", run.Do("tap Race", "show"));
         GameRun.Mode(LevelsManager.GameMode.Normal).SetCurrentLevel(6);
+        run.Restart();
 
         Assert.Contains("Count: 3", run.Do("tap Race", "show"));
         Assert.Contains("Count: GO", run.Do("wait 1.5", "show"));
@@ -36,6 +38,22 @@ public class RaceTests
         Assert.Equal(4, Medals());
         run.Restart();
         Assert.Equal(4, Medals());
+    }
+
+    [Fact]
+    public void GoingHomeFromARaceOrAChallengeLevelLeavesNothingSpawnedAndNothingEndsItLater()
+    {
+        var run = new GameRun();
+        GameRun.Mode(LevelsManager.GameMode.Normal).SetCurrentLevel(6);
+        run.Restart();
+
+        foreach (var mode in new[] { "Race", "Challenge" })
+        {
+            run.Do("tap " + mode, "wait 2", "key Escape", "tap Home", "wait 8");
+            Assert.Empty(Object.FindObjectsOfType<Target>());
+            Assert.DoesNotContain("[EndGame]", run.Do("show"));
+        }
+        Assert.Equal(6, GameRun.Mode(LevelsManager.GameMode.Normal).GetCurrentLevel());
     }
 
     [Fact]
@@ -95,6 +113,8 @@ public class RaceTests
     public void ARecordedRunIsSavedAsAGhostAndReadBack()
     {
         var run = new GameRun();
+        GameRun.Mode(LevelsManager.GameMode.Normal).SetCurrentLevel(6);
+        run.Restart();
         var saver = RaceGhostsManager.Instance.saver;
         saver.saveReplay = true;
         saver.levelToSave = 0;

@@ -84,8 +84,22 @@ namespace UnityEngine
 		{
 			var button = Host.objects.Where(g => g.name == name && g.activeInHierarchy).Select(g => g.GetComponent<Button>())
 				.FirstOrDefault(b => b != null && b.enabled && b.interactable);
+			var cover = button == null ? null : Covers(button.transform).LastOrDefault();
 			if (button == null) Console.WriteLine("tap: no active, interactable button named " + name);
-			else button.onClick.Invoke();
+			else if (cover != null) Console.WriteLine("tap: " + name + " is covered by " + cover.name);
+			(cover ?? button)?.onClick.Invoke();
+		}
+
+		/// <summary>The active buttons drawn over a button (its children, drawn after it): the last one takes the touch, as Unity's raycast does.</summary>
+		static IEnumerable<Button> Covers(Transform parent)
+		{
+			foreach (Transform child in parent)
+			{
+				if (!child.gameObject.activeSelf) continue;
+				var button = child.GetComponent<Button>();
+				if (button != null && button.enabled) yield return button;
+				foreach (var cover in Covers(child)) yield return cover;
+			}
 		}
 
 		static void RunConsole(string[] words)

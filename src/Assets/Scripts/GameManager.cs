@@ -24,7 +24,7 @@ public class GameManager : MonoBehaviour
     public void GoHome()
     {
         UnPause();
-        if (levelManager.gameMode == LevelsManager.GameMode.Race)
+        if (levelManager.loadedMode == LevelsManager.GameMode.Race)
         {
             RaceGhostsManager.Instance.StopRace();
         }

@@ -250,7 +250,7 @@ public static class GameScene
 
         var challenge = Tap("Challenge", menu.transform, () => ui.StartGame(LevelsManager.GameMode.Challenge)).gameObject;
         ui.ChallengeModeUnlockAnimator = challenge.AddComponent<Animator>();
-        ui.ChallengeModeLocked = Node("ChallengeLocked", challenge.transform, false);
+        ui.ChallengeModeLocked = Tap("ChallengeLocked", challenge.transform, null, false).gameObject;
         ui.ChallengeLockedLevelText = Label("ChallengeLockedLevel", ui.ChallengeModeLocked.transform);
         ui.ChallengeModeNewImg = Label("ChallengeNew", challenge.transform, "NEW").gameObject;
         ui.ChallengeModeNewImg.SetActive(false);
@@ -259,7 +259,7 @@ public static class GameScene
 
         var raceButton = Tap("Race", menu.transform, () => ui.StartGame(LevelsManager.GameMode.Race)).gameObject;
         ui.RaceModeUnlockAnimator = raceButton.AddComponent<Animator>();
-        ui.RaceModeLocked = Node("RaceLocked", raceButton.transform, false);
+        ui.RaceModeLocked = Tap("RaceLocked", raceButton.transform, null, false).gameObject;
         ui.RaceLockedLevelText = Label("RaceLockedLevel", ui.RaceModeLocked.transform);
         ui.RaceModeNewImg = Label("RaceNew", raceButton.transform, "NEW").gameObject;
         ui.RaceModeNewImg.SetActive(false);
@@ -294,7 +294,7 @@ public static class GameScene
         ui.rightArrowImg = Node("RightArrow", inGame.transform).AddComponent<Image>();
         ui.pauseButton = Node("PauseButton", inGame.transform);
         ui.pauseButton.AddComponent<Image>();
-        var skip = Node("Skip", inGame.transform, false);
+        var skip = Tap("Skip", inGame.transform, game.levelManager.playerController.ForceFinish, false).gameObject;
         ui.skipButtonAnimator = skip.AddComponent<Animator>();
         ui.RacePlayerFinishedText = TmpLabel("RaceFinishers", inGame.transform);
         ui.RacePlayerFinishedText.gameObject.SetActive(false);

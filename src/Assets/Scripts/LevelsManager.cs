@@ -14,6 +14,7 @@ public class LevelsManager : MonoBehaviour
     }
 
     public GameMode gameMode = GameMode.Normal;
+    public GameMode loadedMode = GameMode.Normal;
     public int nbChallengeLevels;
     public CameraBoundariesSetter cameraBoundariesSetter;
     public Dictionary<GameMode, PatternSpawnerManager> patternManagers = new Dictionary<GameMode, PatternSpawnerManager>();
@@ -31,6 +32,7 @@ public class LevelsManager : MonoBehaviour
     /// </summary>
     public void SubLoadLevel(GameMode mode)
     {
+        loadedMode = mode;
         var spawner = patternManagers[mode];
         int level = GameManager.Instance.modeManager.unlockModes[mode].GetCurrentLevel();
         int index = (level - 1) % spawner.secondLaw.LevelDefinitions.Count;
@@ -60,7 +62,7 @@ public class LevelsManager : MonoBehaviour
     {
         GameManager.Instance.uiManager.updateProgressBar = false;
         playerController.gameObject.SetActive(false);
-        patternManagers[gameMode].Despawn();
+        patternManagers[loadedMode].Despawn();
     }
 
     public void SetLevel(GameMode mode, int level)
