@@ -97,7 +97,7 @@ namespace UnityEngine
 			return objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 		}
 
-		static IEnumerable<GameObject> Tree(GameObject go)
+		internal static IEnumerable<GameObject> Tree(GameObject go)
 		{
 			yield return go;
 			foreach (var child in go.transform.children.ToList())

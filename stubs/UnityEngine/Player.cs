@@ -84,22 +84,16 @@ namespace UnityEngine
 		{
 			var button = Host.objects.Where(g => g.name == name && g.activeInHierarchy).Select(g => g.GetComponent<Button>())
 				.FirstOrDefault(b => b != null && b.enabled && b.interactable);
-			var cover = button == null ? null : Covers(button.transform).LastOrDefault();
-			if (button == null) Console.WriteLine("tap: no active, interactable button named " + name);
-			else if (cover != null) Console.WriteLine("tap: " + name + " is covered by " + cover.name);
-			(cover ?? button)?.onClick.Invoke();
-		}
-
-		/// <summary>The active buttons drawn over a button (its children, drawn after it): the last one takes the touch, as Unity's raycast does.</summary>
-		static IEnumerable<Button> Covers(Transform parent)
-		{
-			foreach (Transform child in parent)
+			if (button == null)
 			{
-				if (!child.gameObject.activeSelf) continue;
-				var button = child.GetComponent<Button>();
-				if (button != null && button.enabled) yield return button;
-				foreach (var cover in Covers(child)) yield return cover;
+				Console.WriteLine("tap: no active, interactable button named " + name);
+				return;
 			}
+			// An active button drawn over it (a child, drawn after it) takes the touch, as Unity's raycast does: the last one is on top.
+			var cover = Host.Tree(button.gameObject).Skip(1).Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Button>())
+				.LastOrDefault(b => b != null && b.enabled);
+			if (cover != null) Console.WriteLine("tap: " + name + " is covered by " + cover.name);
+			(cover ?? button).onClick.Invoke();
 		}
 
 		static void RunConsole(string[] words)
