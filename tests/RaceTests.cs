@@ -44,8 +44,8 @@ public class RaceTests
     public void GoingHomeFromARaceOrAChallengeLevelLeavesNothingSpawnedAndNothingEndsItLater()
     {
         var run = new GameRun();
-        GameRun.Mode(LevelsManager.GameMode.Normal).SetCurrentLevel(6);
-        run.Restart();
+        run.OpenConsole();
+        run.Do("console Data/Set Level mode=Normal level=6");
 
         foreach (var mode in new[] { "Race", "Challenge" })
         {

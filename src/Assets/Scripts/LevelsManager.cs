@@ -68,6 +68,8 @@ public class LevelsManager : MonoBehaviour
     public void SetLevel(GameMode mode, int level)
     {
         GameManager.Instance.modeManager.unlockModes[mode].SetCurrentLevel(level);
+        GameManager.Instance.uiManager.UpdateChallengeUI();
+        GameManager.Instance.uiManager.UpdateRaceUI();
     }
 
     public void SetMedals(int medals)
