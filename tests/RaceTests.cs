@@ -49,7 +49,8 @@ public class RaceTests
 
         foreach (var mode in new[] { "Race", "Challenge" })
         {
-            run.Do("tap " + mode, "wait 2", "key Escape", "tap Home", "wait 8");
+            Assert.Contains("[InGame]", run.Do("tap " + mode, "wait 2", "show"));
+            run.Do("key Escape", "tap Home", "wait 8");
             Assert.Empty(Object.FindObjectsOfType<Target>());
             Assert.DoesNotContain("[EndGame]", run.Do("show"));
         }
