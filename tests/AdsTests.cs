@@ -1,5 +1,7 @@
 using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.ExternalServices.IAP;
+using System.Reflection;
+using RSG;
 using Xunit;
 
 public class AdsTests
@@ -47,6 +49,19 @@ public class AdsTests
         Assert.Contains("onRewardedVideoClosedEvent", log);
         Assert.DoesNotContain("[Loading]", log);
         Assert.True(watched);
+    }
+
+    [Fact]
+    public void AnInactivePlatformRejectsLoadingAds()
+    {
+        new GameRun();
+        var provider = UnityEngine.Object.FindObjectOfType<MoPubProvider>();
+        foreach (var device in new[] { "androidPhone", "androidTablet" })
+            ((MoPubPlateformIds)typeof(MoPubProvider).GetField(device, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(provider)).isActive = false;
+        provider.Init(null, null);
+
+        Assert.Equal(PromiseState.Rejected, provider.LoadInterstitial().CurState);
+        Assert.Equal(PromiseState.Rejected, provider.LoadRewarded().CurState);
     }
 
     [Fact]

@@ -8,10 +8,12 @@ public class NormalLevelTests
     {
         var run = new GameRun();
 
-        run.Play("Play");
+        Assert.Contains("close menu MainMenu", run.Play("Play"));
 
         Assert.Contains("EndText: Level 1 / 5", run.Do("show"));
-        Assert.Contains("[MainMenu]", run.Do("key Escape", "show"));
+        var home = run.Do("key Escape", "show");
+        Assert.Contains("close menu EndGame", home);
+        Assert.Contains("[MainMenu]", home);
         run.Restart();
         Assert.Contains("Level: LEVEL 2", run.Do("show"));
     }

@@ -41,6 +41,19 @@ public class RaceTests
     }
 
     [Fact]
+    public void ARaceMissingAnOpponentsSaveStartsAndEndsWithTheOthers()
+    {
+        var run = new GameRun();
+        GameRun.Mode(LevelsManager.GameMode.Normal).SetCurrentLevel(6);
+        run.Restart();
+        foreach (var saves in RaceGhostsManager.Instance.saver.saves.Values.SelectMany(d => d.Values))
+            saves.RemoveAll(s => s.spawnPoint == 2);
+
+        Assert.Contains("Count: GO", run.Do("tap Race", "wait 1.5", "show"));
+        Assert.Contains("LevelCleared: 2nd", run.Do("wait 12", "show"));
+    }
+
+    [Fact]
     public void GoingHomeFromARaceOrAChallengeLevelLeavesNothingSpawnedAndNothingEndsItLater()
     {
         var run = new GameRun();

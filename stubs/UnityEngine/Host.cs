@@ -81,6 +81,7 @@ namespace UnityEngine
 		public static void Quit()
 		{
 			foreach (var b in Live()) Call(b, "OnApplicationQuit");
+			foreach (var b in Live()) if (b.enabled) Call(b, "OnDisable");
 			quitRequested = true;
 		}
 

@@ -237,7 +237,7 @@ public class Patcher : MonoBehaviour
                 GameManager.Instance.achievementManager.SendMedalsAchievement(0, false).Then((a) =>
                 {
                     prm.Resolve(true);
-                });
+                }).Catch(e => prm.Resolve(false));
             }
             else
             {
@@ -313,7 +313,7 @@ public class Patcher : MonoBehaviour
                     skinDone();
                 }
             }
-        });
+        }).Catch(e => { DataCache.CacheValue(key, false); prm.Resolve(false); });
         return prm;
     }
 

@@ -95,7 +95,7 @@ public class Skin : IComparable<Skin> {
         }
         WaitForInit(() => {
             var previouslySelected = GameManager.Instance.shopManager.selected;
-            if(previouslySelected != null) {                
+            if(previouslySelected != null && previouslySelected != this) {                
                 Sequence.Create()
                     .AddFrameDelay(1) // idk why but must be delayed
                     .AddAction(() => {
@@ -164,7 +164,7 @@ public class Skin : IComparable<Skin> {
     }
 
     private IEnumerator SubWaitForInit(Action a) {
-        while(product == null || scriptable == null) {
+        while(product == null) {
             yield return null;
         }
         a();

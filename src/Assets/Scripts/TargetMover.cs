@@ -65,7 +65,7 @@ public class TargetMover : MonoBehaviour {
     void Update() {
         if(!canMove) return;
 
-        if(pathsPositions.Count == 0 || pathsPositions[currentObjective] == null || pathsPositions[0] == null) return;
+        if(pathsPositions.Count < 2 || pathsPositions[currentObjective] == null || pathsPositions[0] == null) return;
 
         var nextPos = pathsPositions[currentObjective].position;
         var d = Vector2.Distance(t.position, nextPos);
@@ -146,11 +146,10 @@ public class TargetMover : MonoBehaviour {
         if(line != null) {
             sr = line.GetComponent<SpriteRenderer>();
             sr.sprite = lineSprite;
-
-            sr.size = new Vector2(1, diff.magnitude*2 / (transform.lossyScale.y * posSize));
         } else {
             sr = new GameObject("Line").AddComponent<SpriteRenderer>();
         }        
+        sr.size = new Vector2(1, diff.magnitude*2 / (transform.lossyScale.y * posSize));
         
 
         sr.drawMode = SpriteDrawMode.Tiled;

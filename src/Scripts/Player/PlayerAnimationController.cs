@@ -71,13 +71,13 @@ public class PlayerAnimationController : MonoBehaviour {
             && (state == PlayerState.HookFast || state == PlayerState.HookSlow)) {
             if (Time.time - hookTime < hookAnimationDuration)
                 return;
-            hookTime = Time.time;
         }
 
         if (!force && state == PlayerState.Fall && currentState == PlayerState.Roll)
             return;
         
         switchTime = Time.time;
+        if (state == PlayerState.Hook) hookTime = Time.time;
         
         currentState = state;
         animator.SetInteger("State", (int)state);

@@ -250,7 +250,7 @@ public partial class RaceGhostsManager : SerializedSingleton<RaceGhostsManager>
 			if (save == null)
 			{
 				Debug.LogError("Could not load save for level " + level + " at spawnpoint " + i);
-				return;
+				continue;
 			}
 			opponentsSaves.Add(save);
 		}
@@ -264,14 +264,14 @@ public partial class RaceGhostsManager : SerializedSingleton<RaceGhostsManager>
 	private void loadOpponentsReplays()
 	{
 		int nbLoaded = 0;
+		var saves = opponentsSaves;
 
-		for (int i = 0; i < opponentsSaves.Count; ++i)
+		foreach (var save in saves.ToList())
 		{
-			int receiveId = i;
-			opponentsSaves[i].GetData().Then((data) => {
-				GhostTool2D.instance.receiveReplay(opponentsSaves[receiveId].name, data);
+			save.GetData().Then((data) => {
+				GhostTool2D.instance.receiveReplay(save.name, data);
 				++nbLoaded;
-			}).Catch(Debug.LogError);
+			}).Catch(e => { Debug.LogError(e); saves.Remove(save); });
 		}
 
 		Action waitAction = null, loopAction = () =>
@@ -280,7 +280,7 @@ public partial class RaceGhostsManager : SerializedSingleton<RaceGhostsManager>
 		};
 		waitAction = () =>
 		{
-			if (nbLoaded >= nbOpponents)
+			if (nbLoaded >= saves.Count)
 			{
 				loadedReplays = true;
 			}
@@ -302,7 +302,7 @@ public partial class RaceGhostsManager : SerializedSingleton<RaceGhostsManager>
 		var text = GameManager.Instance.uiManager.RacePlayerFinishedText;
 		text.text += $"{save.skin.name}: {++finished}\n";
 
-		if (finished == nbOpponents)
+		if (finished == opponentsSaves.Count)
 			PlayerController.player.ForceFinish();
 	}
 
@@ -363,7 +363,7 @@ public partial class RaceGhostsManager : SerializedSingleton<RaceGhostsManager>
 			{
 				GhostDifficulty diff = (GhostDifficulty)i;
 
-				if (diff == GhostDifficulty.Any && difficultiesWeightList[j].ContainsKey(diff))
+				if (diff == GhostDifficulty.Any)
 				{
 					difficultiesWeightList[j].Remove(diff);
 				}

@@ -72,7 +72,7 @@ public class GhostSave
     [Button]
     void CheckNewData()
     {
-        GetOldData().Then(d1 => { GetData().Then(d2 => { Debug.LogWarning(d1.SequenceEqual(d2)); }); });
+        GetOldData().Then(d1 => { GetData().Then(d2 => { Debug.LogWarning(d1 != null && d2 != null && d1.SequenceEqual(d2)); }); });
     }
 
     [Button]
@@ -329,12 +329,12 @@ public class GhostSaver : SerializedScriptableObject
         }
 
         var prm   = new Promise<bool>();
-        var level = short.Parse(l[index].path.Split('/')[1]);
+        var level = short.Parse(l[index].path.Split('/', '.')[1]);
         l[index].ConvertToNexFormatPromise(level).Then(b =>
         {
             Debug.LogWarning($"Ghost: {l[index].name} Fixed");
-            SubFixData(l, index + 1);
-        }).Catch(Debug.LogError);
+            SubFixData(l, index + 1).Then(prm.Resolve).Catch(prm.Reject);
+        }).Catch(e => { Debug.LogError(e); prm.Reject(e); });
 
         return prm;
     }

@@ -154,7 +154,7 @@ public class PlayerCell : MonoBehaviour
             else
             {
                 FeedbackHapticHandler.Trigger(FeedbackHapticType.Failure);
-                if (GameManager.Instance.shopManager.selected != GameManager.Instance.shopManager.previewSkin)
+                if (GameManager.Instance.shopManager.previewSkin != null && GameManager.Instance.shopManager.selected != GameManager.Instance.shopManager.previewSkin)
                 {
                     GameManager.Instance.shopManager.previewSkin.LoadFinishAnimationController();
                 }

@@ -12,7 +12,7 @@ public class MenuViewer : MonoBehaviour
         GameEvents.OpenMenu(MenuName);
     }
 
-    private void OnApplicationQuit()
+    private void OnDisable()
     {
         if (string.IsNullOrEmpty(MenuName)) { return; }
 

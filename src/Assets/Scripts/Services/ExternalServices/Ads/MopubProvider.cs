@@ -198,7 +198,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 
         public IPromise<bool> LoadInterstitial()
         {
-            if(_choosenMoPubPlateform.isActive == false)
+            if(_choosenMoPubPlateform == null || _choosenMoPubPlateform.isActive == false)
                 return Promise<bool>.Rejected(new InactivePlatformException());
             if (_loadingInterstitialPromise != null)
                 if (_loadingInterstitialPromise.CurState == PromiseState.Pending || IsInterstitialReady)
@@ -347,7 +347,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 
         public IPromise<bool> LoadRewarded()
         {
-            if(_choosenMoPubPlateform.isActive == false)
+            if(_choosenMoPubPlateform == null || _choosenMoPubPlateform.isActive == false)
                 return Promise<bool>.Rejected(new InactivePlatformException());
             if (_loadingRewardedPromise != null)
                 if (_loadingRewardedPromise.CurState == PromiseState.Pending || IsRewardedReady)
@@ -458,7 +458,6 @@ namespace AlreNor.Services.ExternalServices.Ads
                     break;
 
                 default:
-                    MoPubAndroid.PartnerApi.GrantConsent();
                     break;
             }
         }
