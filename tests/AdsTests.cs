@@ -1,6 +1,6 @@
+using System.Reflection;
 using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.ExternalServices.IAP;
-using System.Reflection;
 using RSG;
 using Xunit;
 
