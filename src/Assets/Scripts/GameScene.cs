@@ -127,19 +127,19 @@ public static class GameScene
         foreach (LevelsManager.GameMode mode in System.Enum.GetValues(typeof(LevelsManager.GameMode)))
         {
             var spawner = new GameObject(mode + "Levels").AddComponent<PatternSpawnerManager>();
-            spawner.secondLaw = ScriptableObject.CreateInstance<SecondLaw>();
+            spawner.settings = ScriptableObject.CreateInstance<PatternSpawnerSettings>();
             foreach (JArray level in (JArray)data[mode.ToString()])
             {
                 var definition = new LevelDefinition();
                 definition.Patterns.AddRange(level.Select(p => prefabs[(string)p]));
-                spawner.secondLaw.LevelDefinitions.Add(definition);
+                spawner.settings.LevelDefinitions.Add(definition);
             }
             levels.patternManagers[mode] = spawner;
             modes.unlockModes[mode] = new ModeEnabler { mode = mode, inMode = LevelsManager.GameMode.Normal, patternSpawner = spawner };
         }
         modes.unlockModes[LevelsManager.GameMode.Challenge].levelToUnlock = 3;
         modes.unlockModes[LevelsManager.GameMode.Race].levelToUnlock = 5;
-        levels.nbChallengeLevels = levels.patternManagers[LevelsManager.GameMode.Challenge].secondLaw.LevelDefinitions.Count;
+        levels.nbChallengeLevels = levels.patternManagers[LevelsManager.GameMode.Challenge].settings.LevelDefinitions.Count;
     }
 
     /// <summary>

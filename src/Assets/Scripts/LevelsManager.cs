@@ -35,7 +35,7 @@ public class LevelsManager : MonoBehaviour
         loadedMode = mode;
         var spawner = patternManagers[mode];
         int level = GameManager.Instance.modeManager.unlockModes[mode].GetCurrentLevel();
-        int index = (level - 1) % spawner.secondLaw.LevelDefinitions.Count;
+        int index = (level - 1) % spawner.settings.LevelDefinitions.Count;
         spawner.SpawnLevel(index);
 
         var spawnPoints = GetSpawnPoints();

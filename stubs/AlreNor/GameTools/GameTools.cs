@@ -53,14 +53,14 @@ namespace AlreNor.Services.GameTools.PatternSpawner
 	}
 
 	/// <summary>The levels of one spawner: each a list of pattern prefabs.</summary>
-	public class SecondLaw : ScriptableObject
+	public class PatternSpawnerSettings : ScriptableObject
 	{
 		public List<LevelDefinition> LevelDefinitions = new List<LevelDefinition>();
 	}
 
 	public class PatternSpawnerManager : MonoBehaviour
 	{
-		public SecondLaw secondLaw;
+		public PatternSpawnerSettings settings;
 
 		public List<PatternController> spawnedPatterns = new List<PatternController>();
 
@@ -69,7 +69,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
 		{
 			Despawn();
 			var position = transform.position;
-			foreach (var prefab in secondLaw.LevelDefinitions[index].Patterns)
+			foreach (var prefab in settings.LevelDefinitions[index].Patterns)
 			{
 				var pattern = Instantiate(prefab, position, Quaternion.identity, transform);
 				spawnedPatterns.Add(pattern);

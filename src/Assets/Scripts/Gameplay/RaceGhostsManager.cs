@@ -384,7 +384,7 @@ public partial class RaceGhostsManager : SerializedSingleton<RaceGhostsManager>
 		bool valid = true;
 		notValidGhostsRecordedText = string.Empty;
 
-		var levelsCount = GetComponent<ModeManager>().unlockModes[LevelsManager.GameMode.Race].patternSpawner.secondLaw.LevelDefinitions.Count;
+		var levelsCount = GetComponent<ModeManager>().unlockModes[LevelsManager.GameMode.Race].patternSpawner.settings.LevelDefinitions.Count;
 		var difficulties = new List<GhostDifficulty>()
 		{
 			GhostDifficulty.Beginner,

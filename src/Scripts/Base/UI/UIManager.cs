@@ -83,9 +83,9 @@ public class ModeEnabler
 
     public bool isFinished()
     {
-        if (patternSpawner != null && patternSpawner.secondLaw != null)
+        if (patternSpawner != null && patternSpawner.settings != null)
         {
-            return GetCurrentLevel(false) > patternSpawner.secondLaw.LevelDefinitions.Count;
+            return GetCurrentLevel(false) > patternSpawner.settings.LevelDefinitions.Count;
         }
         return false;
     }
@@ -659,7 +659,7 @@ public class UIManager : MonoBehaviour
         ChallengeModeLocked.SetActive(false);
 
         ChallengeModeFinished.SetActive(true);
-        int nbLevel = GameManager.Instance.levelManager.patternManagers[LevelsManager.GameMode.Challenge].secondLaw.LevelDefinitions.Count;
+        int nbLevel = GameManager.Instance.levelManager.patternManagers[LevelsManager.GameMode.Challenge].settings.LevelDefinitions.Count;
         ChallengeFinishedLevelText.text = nbLevel + " / " + nbLevel;
     }
 
