@@ -159,7 +159,7 @@ public class RaceTests
         File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, oldPath), recording);
         var save = JsonConvert.DeserializeObject<GhostSave>("{\"name\": \"OldSave\", \"path\": \"" + oldPath + "\"}", Resources.Settings);
 
-        save.ConvertToNexFormat(7);
+        save.ConvertToNewFormat(7);
 
         byte[] data = null;
         save.GetData().Then(d => { data = d; });

@@ -185,8 +185,8 @@ public class Skin : IComparable<Skin> {
     }
 
     public SkinType GetType() {
-        var date = product.Tags.Count > 0 ? product.Tags[0] : string.Empty;
-        switch (date.ToLower()) {
+        var tag = product.Tags.Count > 0 ? product.Tags[0] : string.Empty;
+        switch (tag.ToLower()) {
             case "levels" : return SkinType.Levels;
             case "rewarded" : return SkinType.Rewarded;
             case "challenges" : return SkinType.Challenges;

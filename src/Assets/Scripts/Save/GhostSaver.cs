@@ -85,12 +85,12 @@ public class GhostSave
     }
 
     [Button]
-    public void ConvertToNexFormat(int level)
+    public void ConvertToNewFormat(int level)
     {
-        ConvertToNexFormatPromise(level);
+        ConvertToNewFormatPromise(level);
     }
 
-    public IPromise<bool> ConvertToNexFormatPromise(int level)
+    public IPromise<bool> ConvertToNewFormatPromise(int level)
     {
         var prm = new Promise<bool>();
         SubConvertToNewFormat(level).Then(b =>
@@ -222,8 +222,8 @@ public class GhostSaver : SerializedScriptableObject
 
             foreach (var difficulty in weightedDifficulties)
             {
-                var get = GetRandomSaveForRace(level, spawnPoint, difficulty);
-                if (get != null) return get;
+                var save = GetRandomSaveForRace(level, spawnPoint, difficulty);
+                if (save != null) return save;
             }
 
             return null;
@@ -330,7 +330,7 @@ public class GhostSaver : SerializedScriptableObject
 
         var prm   = new Promise<bool>();
         var level = short.Parse(l[index].path.Split('/', '.')[1]);
-        l[index].ConvertToNexFormatPromise(level).Then(b =>
+        l[index].ConvertToNewFormatPromise(level).Then(b =>
         {
             Debug.LogWarning($"Ghost: {l[index].name} Fixed");
             SubFixData(l, index + 1).Then(prm.Resolve).Catch(prm.Reject);
