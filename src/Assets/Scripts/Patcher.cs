@@ -53,7 +53,7 @@ public class Patcher : MonoBehaviour
                     skins.Add(GameManager.Instance.shopManager.GetSkinWithId(reward.ProductId));
                 }
 
-                Singleton<SkinPopupManager>.Instance.ShowUnlocks(skins);
+                SkinPopupManager.Instance.ShowUnlocks(skins);
             }
 
             DataCache.CacheValue(key, true);
@@ -87,7 +87,7 @@ public class Patcher : MonoBehaviour
                     skins.Add(GameManager.Instance.shopManager.GetSkinWithId(reward.ProductId));
                 }
 
-                Singleton<SkinPopupManager>.Instance.ShowUnlocks(skins);
+                SkinPopupManager.Instance.ShowUnlocks(skins);
             }
 
             DataCache.CacheValue(key, true);
@@ -145,7 +145,7 @@ public class Patcher : MonoBehaviour
         {
             return Promise<bool>.Resolved(true);
         }
-        GameCenterManager GC = Singleton<GameCenterManager>.Instance;
+        GameCenterManager GC = GameCenterManager.Instance;
 
         var prm = new Promise<bool>();
 

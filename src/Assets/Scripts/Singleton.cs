@@ -47,7 +47,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour {
     }
 
     private void Awake() {
-        if(Singleton<T>.Instance == null) {
+        if(Instance == null) {
             _instance = this as T;
         }
     }

@@ -31,7 +31,7 @@ public class NoAdsPopupManager : Singleton<NoAdsPopupManager>
             }
 
             int nbOfGame = (int) DataCache.GetValue(RewardedSkinPopupManager.NbOfGamesToShowKey, 0) + 1;
-            if (nbOfGame < Singleton<RewardedSkinPopupManager>.Instance.NbOfGamesToShow)
+            if (nbOfGame < RewardedSkinPopupManager.Instance.NbOfGamesToShow)
             {
                 DataCache.CacheValue(RewardedSkinPopupManager.NbOfGamesToShowKey, nbOfGame);
                 return;

@@ -220,7 +220,7 @@ public partial class RaceGhostsManager : SerializedSingleton<RaceGhostsManager>
 								});
 								skins.Add(GameManager.Instance.shopManager.GetSkinWithId(r.ProductId));
 							}
-							Singleton<SkinPopupManager>.Instance.ShowUnlocks(skins);
+							SkinPopupManager.Instance.ShowUnlocks(skins);
 						}
 					});
 				});

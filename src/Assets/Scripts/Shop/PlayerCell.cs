@@ -149,7 +149,7 @@ public class PlayerCell : MonoBehaviour
             }
             else if (skin.GetType() == SkinType.Premium)
             {
-                Singleton<NoAdsPopupManager>.Instance.ForceShowNoAds();
+                NoAdsPopupManager.Instance.ForceShowNoAds();
             }
             else
             {

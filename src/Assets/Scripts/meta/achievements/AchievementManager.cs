@@ -50,7 +50,7 @@ public class AchievementManager : MonoBehaviour
 
     public IPromise<List<ShopProduct>> SendLevelAchievement(int level, bool claimFromScratch = false)
     {
-        Singleton<GameCenterManager>.Instance.SendLevelFinished(level);
+        GameCenterManager.Instance.SendLevelFinished(level);
         return AchievementsController.SetUserValueAndClaim("levels", level, claimFromScratch)
         .Then((reward) =>
          {
@@ -69,7 +69,7 @@ public class AchievementManager : MonoBehaviour
 
     public IPromise<List<ShopProduct>> SendMedalsAchievement(int medals, bool claimFromScratch = false)
     {
-        Singleton<GameCenterManager>.Instance.SendTotalMedals(medals);
+        GameCenterManager.Instance.SendTotalMedals(medals);
 
         return AchievementsController.SetUserValueAndClaim("medals", medals, claimFromScratch)
         .Then((reward) =>
