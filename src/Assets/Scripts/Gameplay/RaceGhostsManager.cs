@@ -142,7 +142,6 @@ public partial class RaceGhostsManager : SerializedSingleton<RaceGhostsManager>
 
 	public Dictionary<GhostDifficulty, int> GetWeightFromMedals()
 	{
-		var p = new Promise<Dictionary<GhostDifficulty, int>>();
 		var medals = GameManager.Instance.achievementManager.GetNbMedalsNoPromise();
 
 		Dictionary<GhostDifficulty, int> weights = difficultiesWeightList[Mathf.Max(0,Mathf.Min(difficultiesWeightList.Count-1 ,medals / difficultiesWeightThreshold))];

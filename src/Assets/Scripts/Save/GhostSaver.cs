@@ -270,8 +270,7 @@ public class GhostSaver : SerializedScriptableObject
             var weight = multipliers[diff];
             for (var i = 0; i < weight; i++)
             {
-                var dif = diff;
-                multipliedList.Add(dif);
+                multipliedList.Add(diff);
             }
         }
 

@@ -231,7 +231,7 @@ public class UIManager : MonoBehaviour
 
         LevelsManager.GameMode currentMode = GameManager.Instance.levelManager.gameMode;
         int nbLevels = GameManager.Instance.modeManager.GetCurrentMode().GetCurrentLevel();
-        int nbLevelsToSet = (int)currentMode == (int)LevelsManager.GameMode.Normal ? (nbLevels - 1) - ((nbLevels - 1) % GameManager.Instance.colorChanger.NbLevelsToChange) + GameManager.Instance.colorChanger.NbLevelsToChange : GameManager.Instance.levelManager.nbChallengeLevels;
+        int nbLevelsToSet = currentMode == LevelsManager.GameMode.Normal ? (nbLevels - 1) - ((nbLevels - 1) % GameManager.Instance.colorChanger.NbLevelsToChange) + GameManager.Instance.colorChanger.NbLevelsToChange : GameManager.Instance.levelManager.nbChallengeLevels;
         endText.text = "Level " + (nbLevels - 1) + " / " + nbLevelsToSet;
 
         PlayerController.camera.orthographicSize = PlayerController.initialCameraZoom;
