@@ -325,7 +325,7 @@ public class AdsManager : MonoBehaviour
 
 	private void ShowPremiumSkins(){
 		ShopManager shop = GameManager.Instance.shopManager;
-		int page = 4;
+		int page = (int)SkinType.Premium;
 		shop.JumpOnPage = page;
 		GameManager.Instance.uiManager.GoToShop();
 		Sequence.Create().AddDelay(0.5f).AddAction(()=>{

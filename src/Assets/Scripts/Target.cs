@@ -25,7 +25,7 @@ public class Target : MonoBehaviour {
         if(!force && currentState == TargetState.Normal) return;
 
         halo.SetActive(false);
-        animator.SetInteger("State", 0);
+        animator.SetInteger("State", (int)TargetState.Normal);
 
         currentState = TargetState.Normal;
     }
@@ -36,7 +36,7 @@ public class Target : MonoBehaviour {
         halo.SetActive(true);
 
         if(currentState == TargetState.Hooked) return;
-        animator.SetInteger("State", 1);
+        animator.SetInteger("State", (int)TargetState.Close);
 
         currentState = TargetState.Close;
     }
@@ -45,7 +45,7 @@ public class Target : MonoBehaviour {
         if(currentState == TargetState.Hooked) return;
 
         halo.SetActive(false);
-        animator.SetInteger("State", 2);
+        animator.SetInteger("State", (int)TargetState.Hooked);
         
 
         currentState = TargetState.Hooked;
